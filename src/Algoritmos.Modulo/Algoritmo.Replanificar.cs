@@ -11,7 +11,7 @@ public static partial class Algoritmo
 	{
 		return p_opciones.ModoCalculo switch
 		{
-			Abstracciones.Modelos.ModoCalculo.Atras => ReplanificarHaciaAtrasAsync(p_tareas, p_opciones),
+			Dalrazo.Planner.Api.Abstracciones.Modelos.ModoCalculo.Atras => ReplanificarHaciaAtrasAsync(p_tareas, p_opciones),
 			_ => throw new System.NotSupportedException()
 		};
 	}

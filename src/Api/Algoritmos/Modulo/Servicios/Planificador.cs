@@ -91,7 +91,7 @@ public class Planificador : IPlanificador
 				throw new Exception("Actividad no encontrada");
 			}
 			Recurso[] v_recursos = await this.recursos.DameRecursosAsync(p_planificacion_cod, true);
-			Dictionary<string, Recurso> v_recursosDatos = v_recursos.ToDictionary(a => a.Cod, a => a);
+			Dictionary<string, Modelos.Recurso> v_recursosDatos = v_recursos.ToDictionary(a => a.Cod, a => new Modelos.Recurso(a.Cod, Lapso.ALapsos(a.Capacidades.Select(c => (c.Inicio, c.Final)))));
 			Dictionary<string, List<Modelos.Tarea>> v_actividadesDict = [];
 			Modelos.Tarea? v_tareaPrincipal = null;
 			foreach (Actividad v_actividad in OrdenarPorPrioridadInversa(v_actividadesDatos))
@@ -116,8 +116,8 @@ public class Planificador : IPlanificador
 					v_actividad.Cod,
 					v_actividad.TareaCod,
 					v_actividad.Plazo,
-					[.. v_actividad.Dependencias.SelectMany(p_dependencia => v_actividadesDict[p_dependencia.Cod])],
-					[.. v_actividad.Recursos.Select(p_recurso => new Modelos.Recurso(p_recurso.RecursoCod, Lapso.ALapsos(v_recursosDatos[p_recurso.RecursoCod].Capacidades.Select(c => (c.Inicio, c.Final)))))],
+					[.. v_actividad.Dependencias.SelectMany(p_dependencia => v_actividadesDict.GetValueOrDefault(p_dependencia.Cod, []))],
+					[.. v_actividad.Recursos.Select(p_recurso => v_recursosDatos[p_recurso.RecursoCod])],
 					[.. v_actividad.Subtareas.Select(p_subtarea => new Modelos.Subtarea(p_subtarea.Tipo, Convert.ToDouble(p_subtarea.Horas)))],
 					v_actividad.Bloqueada,
 					v_actividad.InicioMin,
@@ -171,7 +171,7 @@ public class Planificador : IPlanificador
 			Actividad[] v_actividades = await this.actividades.DameActividadesAsync(p_escenario_cod, true, true, true, true, true, true, true, true, true, true);
 			Dictionary<string, Actividad> v_actividadesDatos = v_actividades.ToDictionary(a => a.Cod, a => a);
 			Recurso[] v_recursos = await this.recursos.DameRecursosAsync(p_planificacion_cod, true);
-			Dictionary<string, Recurso> v_recursosDatos = v_recursos.ToDictionary(a => a.Cod, a => a);
+			Dictionary<string, Modelos.Recurso> v_recursosDatos = v_recursos.ToDictionary(a => a.Cod, a => new Modelos.Recurso(a.Cod, Lapso.ALapsos(a.Capacidades.Select(c => (c.Inicio, c.Final)))));
 			Dictionary<string, List<Modelos.Tarea>> v_actividadesDict = [];
 			foreach (Actividad v_actividad in OrdenarPorPrioridadInversa(v_actividadesDatos))
 			{
@@ -184,7 +184,7 @@ public class Planificador : IPlanificador
 					v_actividad.TareaCod,
 					v_actividad.Plazo,
 					[.. v_actividad.Dependencias.SelectMany(p_dependencia => v_actividadesDict[p_dependencia.Cod])],
-					[.. v_actividad.Recursos.Select(p_recurso => new Modelos.Recurso(p_recurso.RecursoCod, Lapso.ALapsos(v_recursosDatos[p_recurso.RecursoCod].Capacidades.Select(c => (c.Inicio, c.Final)))))],
+					[.. v_actividad.Recursos.Select(p_recurso => v_recursosDatos[p_recurso.RecursoCod])],
 					[.. v_actividad.Subtareas.Select(p_subtarea => new Modelos.Subtarea(p_subtarea.Tipo, Convert.ToDouble(p_subtarea.Horas)))],
 					v_actividad.Bloqueada,
 					v_actividad.InicioMin,

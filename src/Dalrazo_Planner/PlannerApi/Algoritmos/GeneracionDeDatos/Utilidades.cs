@@ -36,9 +36,9 @@ namespace Dalrazo.Planner.Api.Algoritmos.GeneracionDeDatos
             Console.WriteLine("Obteniendo subtareas...");
             IRepositorioSubtareas.Subtarea[] v_subtareas = await v_unidadDeTrabajo.EjecutaAsync(() => v_repositorioSubtareas.DameSubtareasAsync(v_planificacion.ConfiguracionCod));
 
-            IRepositorioSubtareas.Subtarea[] v_subtareasUnicas = v_subtareas.Where(c => c.Tipo == TipoSubtarea.Unica).ToArray();
+            IRepositorioSubtareas.Subtarea[] v_subtareasUnicas = v_subtareas.Where(c => c.Tipo == TipoSubtarea.Unico).ToArray();
             IRepositorioSubtareas.Subtarea[] v_subtareasIniciales = v_subtareas.Where(c => c.Tipo == TipoSubtarea.Inicial).ToArray();
-            IRepositorioSubtareas.Subtarea[] v_subtareasDiarias = v_subtareas.Where(c => c.Tipo == TipoSubtarea.Diaria).ToArray();
+            IRepositorioSubtareas.Subtarea[] v_subtareasDiarias = v_subtareas.Where(c => c.Tipo == TipoSubtarea.Diario).ToArray();
 
             int v_nSubtareasUnicas = v_subtareasUnicas.Length;
             int v_nSubtareasIniciales = v_subtareasIniciales.Length;

@@ -1,0 +1,13 @@
+namespace Dalrazo.Planner.Api.Abstracciones.Modelos
+{
+    /// <summary>
+    /// Tipo de los avisos que deja una replanificación.
+    /// </summary>
+    public enum TipoAviso
+    {
+        SinFin,
+        SuperaPlazo,
+        ComienzaAntesDeDependencia,
+        Interferencia
+    }
+}
