@@ -40,7 +40,7 @@ public class TrabajosTests
 
     private static async Task EjecutaAsync(Almacen p_almacen, Func<IPlanificador, Task> p_trabajo)
     {
-        using IHost v_host = Servidor.CreaHost(p_almacen, []);
+        using IHost v_host = Servidor.CreaHost(p_almacen);
         using IServiceScope v_ambito = v_host.Services.CreateScope();
         await p_trabajo(v_ambito.ServiceProvider.GetRequiredService<IPlanificador>());
     }
@@ -94,12 +94,14 @@ public class TrabajosTests
             DameActividad("B", "A", "X", "R", 30, Dia(1, 12)) with { Cargas = v_cargasDeB, Dependencias = [new("TX")] },
             DameActividad("A", null, "B", "R", 10, Dia(4, 17))
         ];
+        v_almacen.Avisos["E"] = [new("V", TipoAviso.SuperaPlazo, "TX", null, null, DateTime.Now, false)];
 
         await EjecutaAsync(v_almacen, p_planificador => p_planificador.ReplanificaActividadAsync("P", "E", "A", CancellationToken.None));
 
         Assert.Equal([(Dia(3, 15), Dia(3, 17)), (Dia(4, 8), Dia(4, 12)), (Dia(4, 13), Dia(4, 17))], Cargas(v_almacen, "A"));
         Assert.Equal(v_cargasDeB, v_almacen.Actividades["E"][1].Cargas);
         Assert.Equal([(Dia(0, 8), Dia(0, 12))], Cargas(v_almacen, "X"));
+        Assert.Contains(v_almacen.Avisos["E"], p_aviso => p_aviso.Cod == "V");
     }
 
     [Fact]

@@ -12,7 +12,7 @@ try
         throw new ArgumentException(c_uso);
     }
     Almacen v_almacen = Almacen.Lee(args[0]);
-    using IHost v_host = Servidor.CreaHost(v_almacen, []);
+    using IHost v_host = Servidor.CreaHost(v_almacen);
     using IServiceScope v_ambito = v_host.Services.CreateScope();
     IPlanificador v_planificador = v_ambito.ServiceProvider.GetRequiredService<IPlanificador>();
     switch (args[1..])

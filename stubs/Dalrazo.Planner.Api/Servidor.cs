@@ -16,9 +16,9 @@ namespace Dalrazo.Planner.Api
         /// <summary>
         /// Registra los servicios del módulo por su atributo [Servicio], configura el módulo y la capa de datos sobre el almacén.
         /// </summary>
-        public static IHost CreaHost(Almacen p_almacen, string[] p_argumentos)
+        public static IHost CreaHost(Almacen p_almacen)
         {
-            HostApplicationBuilder v_constructor = Host.CreateApplicationBuilder(p_argumentos);
+            HostApplicationBuilder v_constructor = Host.CreateApplicationBuilder();
             foreach (Type v_tipo in typeof(Modulo).Assembly.GetTypes())
             {
                 if (v_tipo.GetCustomAttribute<ServicioAttribute>() is not { } v_servicio)

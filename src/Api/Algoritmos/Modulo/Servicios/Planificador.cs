@@ -141,7 +141,7 @@ public class Planificador : IPlanificador
 			return (
 				Tarea: v_tareaPrincipal, 
 				Tareas: v_actividadesDict.SelectMany(a => a.Value),
-				Avisos: v_avisos.Select(a => new Modelos.Aviso { Cod = a.Cod, Tipo = a.Tipo, TareaCod = a.TareaCod, ArticuloCod = a.ArticuloCod, RecursoCod = a.RecursoCod }).ToArray(),
+				Avisos: v_avisos.Where(a => a.TareaCod != null && v_actividadesDict.ContainsKey(a.TareaCod)).Select(a => new Modelos.Aviso { Cod = a.Cod, Tipo = a.Tipo, TareaCod = a.TareaCod, ArticuloCod = a.ArticuloCod, RecursoCod = a.RecursoCod }).ToArray(),
 				Opciones: new Modelos.Opciones { PermitirDividir = v_configuracion.Particion, ModoCalculo = v_configuracion.Modo }
 				);
 		});
