@@ -86,7 +86,7 @@ namespace Dalrazo.Planner.Api.Algoritmos.Modelos
         }
 
         /// <summary>
-        /// Un periodo por cada día que cubre cada rango, en el orden dado.
+        /// Un periodo por cada día que cubre cada rango, en el orden dado; el trozo que sigue tras la medianoche acaba en TimeOnly.MaxValue.
         /// </summary>
         public static IEnumerable<Lapso> ALapsos(IEnumerable<(DateTime Inicio, DateTime Fin)> p_rangos)
         {
