@@ -67,6 +67,9 @@ public class ReglasTests
         Assert.Equal([(0, 10.0, 12.0), (1, 8.0, 12.0)], Horas(Algoritmo.CalcularCargas(DameTarea(v_recurso, 6), null, null, null, v_martes12, true, true, true)));
         Assert.Equal([(0, 8.0, 12.0), (1, 8.0, 12.0)], Horas(Algoritmo.CalcularCargas(DameTarea(v_recurso, 6, p_diario: 1), v_lunes, null, null, null, true)));
         Assert.Equal([(0, 8.0, 12.0), (1, 8.0, 11.0)], Horas(Algoritmo.CalcularCargas(DameTarea(v_recurso, 6, p_inicial: 0.5), v_lunes, null, null, null, true)));
+        // El fin mínimo limita solo el fin hacia atrás, y el inicio máximo solo el inicio hacia adelante.
+        Assert.Equal([(0, 10.0, 12.0), (1, 8.0, 12.0)], Horas(Algoritmo.CalcularCargas(DameTarea(v_recurso, 6), null, null, lunes.AddDays(1).ToDateTime(new TimeOnly(10, 0)), v_martes12, true, true, true)));
+        Assert.Null(Algoritmo.CalcularCargas(DameTarea(v_recurso, 6), v_lunes, lunes.ToDateTime(new TimeOnly(7, 0)), null, null, true));
     }
 
     [Fact]

@@ -54,12 +54,16 @@ public class TrabajosTests
         Almacen v_almacen = DameAlmacen();
         v_almacen.Recursos.Add(DameRecurso("R", [0, 1], (8, 12)));
         v_almacen.Recursos.Add(DameRecurso("S", []));
+        v_almacen.Recursos.Add(DameRecurso("U", [0, 1], (8, 12)));
+        v_almacen.Recursos.Add(DameRecurso("W", [0, 1], (8, 12)));
         v_almacen.Actividades["E"] =
         [
             DameActividad("A", "B", null, "R", 4, Dia(0, 12)),
             DameActividad("B", "C", "A", "R", 4, Dia(0, 12)),
             DameActividad("C", "D", "B", "R", 6, Dia(0, 10)),
-            DameActividad("D", null, "C", "S", 2, null)
+            DameActividad("D", null, "C", "S", 2, null),
+            DameActividad("F", null, null, "U", 6, Dia(1, 12)) with { InicioMax = Dia(0, 10) },
+            DameActividad("G", null, null, "W", 2, null) with { FinalMax = Dia(0, 12) }
         ];
         v_almacen.Avisos["E"] =
         [
@@ -74,6 +78,9 @@ public class TrabajosTests
         Assert.All(v_almacen.Actividades["E"].SelectMany(p_actividad => p_actividad.Cargas), p_carga =>
             Assert.Contains(v_almacen.Recursos[0].Capacidades, p_capacidad => p_capacidad.Inicio <= p_carga.Inicio && p_carga.Final <= p_capacidad.Final));
         Assert.Empty(Cargas(v_almacen, "D"));
+        // Empieza antes del inicio máximo aunque su trabajo siga después; sin plazo, se queda en su fin máximo.
+        Assert.Equal([(Dia(0, 8), Dia(0, 12)), (Dia(1, 8), Dia(1, 10))], Cargas(v_almacen, "F"));
+        Assert.Equal([(Dia(0, 10), Dia(0, 12))], Cargas(v_almacen, "G"));
         Assert.Equal(
             new (TipoAviso, string?, string?)[] { (TipoAviso.SinFin, "TD", null), (TipoAviso.SuperaPlazo, "TC", null),
                 (TipoAviso.Interferencia, "TA", "R"), (TipoAviso.Interferencia, "TB", "R"), (TipoAviso.Interferencia, "TC", "R") },

@@ -52,18 +52,13 @@ public static partial class Algoritmo
 				double v_horasTotalesDelDia = 0;
 				foreach (var v_lapso in v_dia)
 				{
-					if (p_reverso ? v_lapso.FechaFin <= v_hastaMin : v_lapso.FechaInicio >= v_desdeMax)
+					if (v_salida.Count == 0 && v_lapsos.Count == 0 &&
+					    (p_reverso ? v_lapso.FechaFin <= v_hastaMin : v_lapso.FechaInicio >= v_desdeMax))
 					{
 						return null;
 					}
 
-					var v_horasLapso = p_reverso
-						? (v_lapso.FechaInicio < v_hastaMin
-							? v_lapso.Horas - (v_hastaMin - v_lapso.FechaInicio).TotalHours
-							: v_lapso.Horas)
-						: (v_lapso.FechaFin > v_desdeMax
-							? v_lapso.Horas - (v_lapso.FechaFin - v_desdeMax).TotalHours
-							: v_lapso.Horas);
+					var v_horasLapso = v_lapso.Horas;
 					if (v_horasLapso <= p_tarea.TiempoInicial)
 					{
 						continue;

@@ -107,8 +107,7 @@ public static partial class Algoritmo
 						v_tarea.AplicaCargas();
 					}
 				}
-
-				if (v_tarea.InicioMax != null)
+				else if (v_tarea.InicioMax != null)
 				{
 					if (ForzarAFecha(v_tarea, v_tarea.InicioMax.Value, p_opciones, false) ||
 					    ForzarAUltimaCapacidad(v_tarea, p_opciones))
