@@ -287,12 +287,12 @@ public static partial class Algoritmo
 				}
 
 				var v_indices = p_lapsos.Select(l => 0).ToArray();
-				(Lapso indice, int pos) v_primeroEnTerminar;
+				(Lapso lapso, int pos) v_primeroEnTerminar;
 				do
 				{
 					v_primeroEnTerminar = p_reverso
-						? v_indices.Select((indice, pos) => (indice: p_lapsos[pos][indice], pos: pos)).MaxBy(c => c.indice.FechaInicio)
-						: v_indices.Select((indice, pos) => (indice: p_lapsos[pos][indice], pos: pos)).MinBy(c => c.indice.FechaFin);
+						? v_indices.Select((indice, pos) => (lapso: p_lapsos[pos][indice], pos: pos)).MaxBy(c => c.lapso.FechaInicio)
+						: v_indices.Select((indice, pos) => (lapso: p_lapsos[pos][indice], pos: pos)).MinBy(c => c.lapso.FechaFin);
 
 					var v_interseccion = v_indices.Select((c, i) => p_lapsos[i][c]).Interseccion();
 					if (v_interseccion != null)

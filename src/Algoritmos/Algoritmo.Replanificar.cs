@@ -191,7 +191,7 @@ public static partial class Algoritmo
 			}
 		})));
 
-		var v_asegurarAparatoPlazos = v_tareasNoBloqueadas.Where(p_tarea =>
+		var v_tareasEnPlazo = v_tareasNoBloqueadas.Where(p_tarea =>
 				!p_tarea.LimiteFinalFijo && !p_tarea.LimiteInicialFijo
 				                         && p_tarea.Fin != null && p_tarea.Plazo != null
 				                         && p_tarea.Fin.Value <= p_tarea.Plazo.Value)
@@ -201,7 +201,7 @@ public static partial class Algoritmo
 
 		do
 		{
-			foreach (var v_actual in v_asegurarAparatoPlazos)
+			foreach (var v_actual in v_tareasEnPlazo)
 			{
 				if (v_ultimaMovida == v_actual)
 				{
